@@ -77,9 +77,9 @@ namespace communicator
                 cmdname = cmds[0];
                 try
                 {
-                    // The '.' is replaced by ',' before Double.Parse, which reads with the current
-                    // culture.
-                    value = Double.Parse(cmds[1].Replace('.', ','));
+                    // A ',' is replaced by '.' and the invariant culture reads it, so the device's
+                    // decimal point is read right whatever the current culture.
+                    value = Double.Parse(cmds[1].Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
                     hasvalue = true;
                 }
                 catch
