@@ -9,7 +9,7 @@ namespace communicator.Tests
 {
     public class ControlTests
     {
-        static CmdData Parse(string line)
+        internal static CmdData Parse(string line)
         {
             CmdData cmd = new CmdData();
             cmd.SetCmd(line);

@@ -27,20 +27,18 @@ namespace communicator.Tests
             typeof(Form1).GetMethod(handler, Private).Invoke(form, new object[] { form, args });
         }
 
-        static CmdData Reading(string line)
+        static Bitmap Paint(Form1 form)
         {
-            CmdData cmd = new CmdData();
-            cmd.SetCmd(line);
-            cmd.ParseCmd();
-            return cmd;
+            Bitmap bitmap = new Bitmap(1010, 700);
+            using (Graphics g = Graphics.FromImage(bitmap))
+                Raise(form, "Form1_Paint", new PaintEventArgs(g, new Rectangle(0, 0, 1010, 700)));
+            return bitmap;
         }
 
         static int BluePixels(Form1 form)
         {
-            using (Bitmap bitmap = new Bitmap(1010, 700))
+            using (Bitmap bitmap = Paint(form))
             {
-                using (Graphics g = Graphics.FromImage(bitmap))
-                    Raise(form, "Form1_Paint", new PaintEventArgs(g, new Rectangle(0, 0, 1010, 700)));
                 int blue = 0;
                 for (int x = 0; x < bitmap.Width; x++)
                     for (int y = 0; y < bitmap.Height; y++)
@@ -72,12 +70,12 @@ namespace communicator.Tests
             using (Form1 form = new Form1())
             {
                 List<TempData> temps = Field<TermoCyclerData>(form, "device").tempList;
-                Raise(form, "ReceiveWorkerThread_ProgressChanged", new ProgressChangedEventArgs(0, Reading("temp0:50.5")));
-                Raise(form, "ReceiveWorkerThread_ProgressChanged", new ProgressChangedEventArgs(0, Reading("temp0:40")));
+                Raise(form, "ReceiveWorkerThread_ProgressChanged", new ProgressChangedEventArgs(0, ControlTests.Parse("temp0:50.5")));
+                Raise(form, "ReceiveWorkerThread_ProgressChanged", new ProgressChangedEventArgs(0, ControlTests.Parse("temp0:40")));
                 Assert.Equal(new[] { 25.3, 50.5 }, temps.Select(t => t.temp));
 
                 Thread.Sleep(1000);
-                Raise(form, "ReceiveWorkerThread_ProgressChanged", new ProgressChangedEventArgs(0, Reading("temp0:40")));
+                Raise(form, "ReceiveWorkerThread_ProgressChanged", new ProgressChangedEventArgs(0, ControlTests.Parse("temp0:40")));
                 Assert.Equal(new[] { 25.3, 50.5, 40 }, temps.Select(t => t.temp));
             }
         }
@@ -93,7 +91,7 @@ namespace communicator.Tests
                 Assert.True(device.cycler.IsOn());
                 Assert.True(Field<bool>(form, "cyclon"));
 
-                BluePixels(form);
+                Paint(form).Dispose();
                 Assert.Contains("Stage:0", Log(form));
 
                 Raise(form, "buttonCyclEnd_Click", EventArgs.Empty);
@@ -126,7 +124,7 @@ namespace communicator.Tests
                 List<TempData> temps = Field<TermoCyclerData>(form, "device").tempList;
                 for (int i = 0; i < 8; i++) temps.Add(new TempData(50));
                 temps.Add(new TempData(latest));
-                BluePixels(form);
+                Paint(form).Dispose();
                 Assert.True(temps.Count > 10);
                 Assert.Equal(!alarm, Field<bool>(form, "deviceon"));
             }
