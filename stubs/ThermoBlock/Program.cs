@@ -27,9 +27,10 @@ namespace ThermoBlock
                     int cooler = DateTime.Now < coolUntil ? 1 : 0;
                     temperature += 0.1 * (5 * (heater ? 1 : 0) - 0.02 * (temperature - 25) - 3 * cooler);
                 }
-                Console.Out.Write("temp0:" + temperature.ToString("F2", CultureInfo.InvariantCulture) + "\n");
+                string degrees = temperature.ToString("F2", CultureInfo.InvariantCulture);
+                Console.Out.Write("temp0:" + degrees + "\n");
                 Console.Out.Flush();
-                if (++ticks % 10 == 0) Console.Error.WriteLine("temperature " + temperature.ToString("F2", CultureInfo.InvariantCulture));
+                if (++ticks % 10 == 0) Console.Error.WriteLine("temperature " + degrees);
             }
         }
 
