@@ -161,6 +161,7 @@ namespace communicator
         {
             complete = false;
             curcycl = 0;
+            foreach (CyclInfo c in cycl) c.cyclround = 0;
         }
 
         public bool IsComplete()

@@ -89,21 +89,25 @@ namespace communicator.Tests
                 "<add key='1' temperature='60' duration='0' goto='0' repeat='2'/>" +
                 "<add key='3' temperature='70' duration='0'/></c>", true));
             Assert.Equal(2, cycler.StageCount());
-            cycler.StartCycler();
 
-            var setpoints = new List<double>();
-            foreach (double reading in new[] { 20, 20, 49.4, 49.6, 49.6, 60, 50, 50, 60 })
+            // A second run of the same cycler loops again as the first did.
+            for (int run = 0; run < 2; run++)
             {
-                bool change = false;
-                double set = 0;
-                cycler.ControlCycler(reading, ref change, ref set);
-                if (change) setpoints.Add(set);
-            }
+                cycler.StartCycler();
+                var setpoints = new List<double>();
+                foreach (double reading in new[] { 20, 20, 49.4, 49.6, 49.6, 60, 50, 50, 60 })
+                {
+                    bool change = false;
+                    double set = 0;
+                    cycler.ControlCycler(reading, ref change, ref set);
+                    if (change) setpoints.Add(set);
+                }
 
-            Assert.Equal(new double[] { 50, 60, 50, 60, 10 }, setpoints);
-            Assert.True(cycler.IsComplete());
-            Assert.False(cycler.IsOn());
-            Assert.Equal(-1, cycler.GetStage());
+                Assert.Equal(new double[] { 50, 60, 50, 60, 10 }, setpoints);
+                Assert.True(cycler.IsComplete());
+                Assert.False(cycler.IsOn());
+                Assert.Equal(-1, cycler.GetStage());
+            }
         }
 
         [Fact]
