@@ -273,7 +273,8 @@ namespace communicator
 
             //выбираем com порт доступный и открываем
 
-            if (System.IO.Ports.SerialPort.GetPortNames().GetLength(0) > 0)
+            // A second press keeps the port that is already open.
+            if (System.IO.Ports.SerialPort.GetPortNames().GetLength(0) > 0 && (port == null || port.IsOpen == false))
             {
                 // The baud rate must match the device's.
                 port = new System.IO.Ports.SerialPort(PortName.Text, 38400);
@@ -282,11 +283,10 @@ namespace communicator
                 inputtext.Text += "COM port connected" + Environment.NewLine;
             }
 
-            // RunWorkerAsync throws if the worker is already running, so a second start press
-            // fails.
+            // A second start press leaves the running worker as it is.
             device.lastValueTimer.Start();
             ReceiveWorkerThread.WorkerReportsProgress = true;
-            ReceiveWorkerThread.RunWorkerAsync();
+            if (ReceiveWorkerThread.IsBusy == false) ReceiveWorkerThread.RunWorkerAsync();
 
         }
 
