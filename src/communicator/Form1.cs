@@ -186,6 +186,10 @@ namespace communicator
 
         bool deviceFound = false;
 
+        // Held by the worker for each control pass and by Device Off, so their port writes do not
+        // interleave; it also guards tempList between the worker's slope and the UI's updates.
+        private readonly object deviceLock = new object();
+
 
         public Form1()
         {
@@ -231,13 +235,16 @@ namespace communicator
 
         private void buttonOff_Click(object sender, EventArgs e)
         {
-            deviceon = false;
-            if (port != null && port.IsOpen)
+            lock (deviceLock)
             {
-                // deviceon false stops the worker's control branch before the reset and heater-off
-                // are sent.
-                port.Write("devicereset0" + nl);
-                port.Write("heatoff0" + nl);
+                deviceon = false;
+                if (port != null && port.IsOpen)
+                {
+                    // Under the lock the worker's control pass has either finished or will see
+                    // deviceon false, so no heater command follows the reset and heater-off.
+                    port.Write("devicereset0" + nl);
+                    port.Write("heatoff0" + nl);
+                }
             }
             inputtext.Text += "Device 0 is OFF" + Environment.NewLine;
         }
@@ -333,53 +340,56 @@ namespace communicator
                             }
 
 
-                            // While the device is off, readings are still forwarded for plotting,
-                            // but no heater or cooler command is sent.
-                            if (deviceon == false)
+                            lock (deviceLock)
                             {
-                                ReceiveWorkerThread.ReportProgress(0, cmd);
-                            }
-                            else
-                            {
-                                if (cyclon == true)
+                                // While the device is off, readings are still forwarded for plotting,
+                                // but no heater or cooler command is sent.
+                                if (deviceon == false)
                                 {
-                                    double temp = 0;
-                                    bool needTempChange = false;
-                                    // needTempChange is set only when a step starts or the program
-                                    // finishes, so the setpoint changes only then.
-                                    device.cycler.ControlCycler(device.termostat.GetCurTemperature(), ref needTempChange, ref temp);
-                                    if (needTempChange == true) device.termostat.SetDestTemperature(temp);
+                                    ReceiveWorkerThread.ReportProgress(0, cmd);
                                 }
+                                else
+                                {
+                                    if (cyclon == true)
+                                    {
+                                        double temp = 0;
+                                        bool needTempChange = false;
+                                        // needTempChange is set only when a step starts or the program
+                                        // finishes, so the setpoint changes only then.
+                                        device.cycler.ControlCycler(device.termostat.GetCurTemperature(), ref needTempChange, ref temp);
+                                        if (needTempChange == true) device.termostat.SetDestTemperature(temp);
+                                    }
 
 
-                                double f = CalcTangent(device.tempList);
-                                ftangent = f;
-                                device.termostat.SetTangent(f);
-                                device.termostat.ControlTemperature(null);
-                                bool newvalue = device.termostat.HeaterIsOn();
+                                    double f = CalcTangent(device.tempList);
+                                    ftangent = f;
+                                    device.termostat.SetTangent(f);
+                                    device.termostat.ControlTemperature(null);
+                                    bool newvalue = device.termostat.HeaterIsOn();
 
-                                // The cooler command is resent on every pass while the cooler is
-                                // on, not only when it changes.
-                                if (device.termostat.CoolerIsOn()) { port.Write("cool0" + cmdnum.ToString() + nl); cmdnum++; }
+                                    // The cooler command is resent on every pass while the cooler is
+                                    // on, not only when it changes.
+                                    if (device.termostat.CoolerIsOn()) { port.Write("cool0" + cmdnum.ToString() + nl); cmdnum++; }
 
-                                cmd.info = "";
+                                    cmd.info = "";
 
-                                // isOn false forces the heater off whatever the thermostat
-                                // decided.
-                                if (device.isOn == false) newvalue = false;
+                                    // isOn false forces the heater off whatever the thermostat
+                                    // decided.
+                                    if (device.isOn == false) newvalue = false;
                                 
-                                // The heater command is sent only when its state changes. Every
-                                // command sent increments cmdnum.
-                                if (device.curvalue != newvalue)
-                                {
-                                    if (newvalue == true){ port.Write("heaton0 " + cmdnum.ToString() + nl); cmdnum++; cmd.info = "On"; }
-                                    else { cmd.info = "Off"; port.Write("heatoff0 " + cmdnum.ToString() + nl); cmdnum++; }
+                                    // The heater command is sent only when its state changes. Every
+                                    // command sent increments cmdnum.
+                                    if (device.curvalue != newvalue)
+                                    {
+                                        if (newvalue == true){ port.Write("heaton0 " + cmdnum.ToString() + nl); cmdnum++; cmd.info = "On"; }
+                                        else { cmd.info = "Off"; port.Write("heatoff0 " + cmdnum.ToString() + nl); cmdnum++; }
+                                    }
+                                    device.curvalue = newvalue;
+
+
+
+                                    ReceiveWorkerThread.ReportProgress(0, cmd);
                                 }
-                                device.curvalue = newvalue;
-
-
-
-                                ReceiveWorkerThread.ReportProgress(0, cmd);
                             }
                     }
 
@@ -401,19 +411,22 @@ namespace communicator
         {
 
             CmdData cmd = (CmdData)e.UserState;
-            if (cmd.cmdname == "temp0" && cmd.hasvalue)
+            lock (deviceLock)
             {
-                if (device.lastValueTimer.GetMsInterval() >= 1000)
+                if (cmd.cmdname == "temp0" && cmd.hasvalue)
                 {
-                    device.tempList.Add(new TempData(cmd.value));
-                    device.lastValueTimer.Start();
-                }
-                else
-                {
-                    if (device.tempList.Count > 0 && device.tempList[device.tempList.Count - 1].temp < cmd.value)
+                    if (device.lastValueTimer.GetMsInterval() >= 1000)
                     {
-                        device.tempList[device.tempList.Count - 1].temp = cmd.value;
-                        device.tempList[device.tempList.Count - 1].date = DateTime.Now;
+                        device.tempList.Add(new TempData(cmd.value));
+                        device.lastValueTimer.Start();
+                    }
+                    else
+                    {
+                        if (device.tempList.Count > 0 && device.tempList[device.tempList.Count - 1].temp < cmd.value)
+                        {
+                            device.tempList[device.tempList.Count - 1].temp = cmd.value;
+                            device.tempList[device.tempList.Count - 1].date = DateTime.Now;
+                        }
                     }
                 }
             }
