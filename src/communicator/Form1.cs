@@ -569,6 +569,8 @@ namespace communicator
                 graphsnum++;
 
                 double curTemperature = device.tempList[j].temp;
+                // The curve starts at its first sample, not at the zero-degree baseline.
+                if (graphsnum == 1) prevTemperature = curTemperature;
 
 
                 int x1 = zerox + (graphsnum - 1) * xZoom;
@@ -619,6 +621,9 @@ namespace communicator
 
             g.FillRectangle(imageRectBrush, zerox + 50 +240 - 5, (zeroy - 120 * deltay) - 5, 100, 40);
             g.DrawString(curTangent.ToString("F1"), bigFont, gBrush[0], zerox + 50 + 240, (zeroy - 120 * deltay) - 3);
+
+            gridPen.Dispose(); lineDataPen[0].Dispose(); lineDestPen[0].Dispose();
+            scaleFont.Dispose(); bigFont.Dispose(); bigFont2.Dispose();
 
         }
     }
