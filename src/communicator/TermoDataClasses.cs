@@ -141,15 +141,15 @@ namespace communicator
             while(true)
             {
                 
-                string scomm = i.ToString();
-                if (pcrconfig.ContainsKey(scomm) == false) return;
+                string key = i.ToString();
+                if (pcrconfig.ContainsKey(key) == false) return;
                 
-                CyclInfo c=new CyclInfo(pcrconfig.ParamInt(scomm,"temperature"), pcrconfig.ParamInt(scomm,"duration"));
+                CyclInfo c=new CyclInfo(pcrconfig.ParamInt(key,"temperature"), pcrconfig.ParamInt(key,"duration"));
 
-                if (pcrconfig.ContainsAttribute(scomm, "goto")==true)
+                if (pcrconfig.ContainsAttribute(key, "goto")==true)
                 {
-                    c.gotoindex = pcrconfig.ParamInt(scomm, "goto");
-                    c.maxcyclround = pcrconfig.ParamInt(scomm, "repeat");
+                    c.gotoindex = pcrconfig.ParamInt(key, "goto");
+                    c.maxcyclround = pcrconfig.ParamInt(key, "repeat");
                     c.cyclround = 0;
                 }
                 cycl.Add(c);
@@ -431,35 +431,35 @@ namespace communicator
             state = State.HEATING;
             double diff = destTemperature - curTemperature;
 
-            double temp;
+            double heatTime;
 
             double c=CalcHeatPower();
             c *= 600;
 
-            temp = c;
-            if (c <= 0) temp = 0;
+            heatTime = c;
+            if (c <= 0) heatTime = 0;
 
             if (destTemperature >= 80)
             {
                 if (diff > 8) //растянуто по времени
                 {
-                    if (c > 580) temp = 580;
+                    if (c > 580) heatTime = 580;
                 }
                 else //местоположение – нагрев  
                 {
-                    if (c > 130) temp = 130;
+                    if (c > 130) heatTime = 130;
                 }
 
             }
             else
             {
                 //условие для нагрева
-                if (c > 120) temp = 120;
+                if (c > 120) heatTime = 120;
 
             }
 
 
-            heatms = (int)temp;
+            heatms = (int)heatTime;
 
             timer.Start();
         }
@@ -494,9 +494,8 @@ namespace communicator
         {
             heaterIsOn = false;
             state = State.PAUSE;
-            double diff = destTemperature - curTemperature;
 
-            double temp;
+            double pauseTime;
             double p=CalcHeatPower();
             p *= 600;
 
@@ -505,14 +504,14 @@ namespace communicator
             double maxHeatPower = 1600;
 
 
-            if (p <= 0) temp = normalPauseTime;
+            if (p <= 0) pauseTime = normalPauseTime;
             else
             {
                 if (p > maxHeatPower) p = maxHeatPower;
-                temp = minPauseTime + ((maxHeatPower - p) * (normalPauseTime / maxHeatPower));
+                pauseTime = minPauseTime + ((maxHeatPower - p) * (normalPauseTime / maxHeatPower));
             }
 
-            pausems = (int)temp;
+            pausems = (int)pauseTime;
 
 
             timer.Start();
@@ -526,14 +525,14 @@ namespace communicator
         {
             heaterIsOn = false;
             double diffABS = Math.Abs(destTemperature - curTemperature);
-            double newpausems = 0;
+            int newheatms = 0;
             if (destTemperature >= 80)
             {
                 //Если переобогрели на небольшую температуру менее 1 градуса и тангенс не положительный, то нужно дополнительно прогреть
                 if (diffABS <= 1 && tangent <= -0.05)
                 {
                     heaterIsOn = true;
-                    newpausems = 300;
+                    newheatms = 300;
                 }
 
             }
@@ -542,7 +541,7 @@ namespace communicator
             { 
                 coolerIsOn = false;
                 state = State.HEATING;
-                heatms = (int)newpausems;
+                heatms = newheatms;
                 timer.Start();
             }
 
