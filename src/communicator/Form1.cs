@@ -211,10 +211,8 @@ namespace communicator
             device.lastValueTimer.Start();
 
             // get available comport
-            string comport;
-            foreach (string s in SerialPort.GetPortNames())
+            foreach (string comport in SerialPort.GetPortNames())
             {
-                comport = s;
                 PortName.Items.Add(comport);
             }
             if (PortName.Items.Count > 0) PortName.SelectedIndex = 0;
@@ -263,12 +261,9 @@ namespace communicator
         {
             if (temp.Count >= 4)
             {
-                double diff3 = temp[temp.Count-1].temp - temp[temp.Count-4].temp;
                 double diff2 = temp[temp.Count - 1].temp - temp[temp.Count - 3].temp;
-                double diff1 = temp[temp.Count-1].temp - temp[temp.Count-2].temp;
                 TimeSpan diffdate = temp[temp.Count-1].date - temp[temp.Count-3].date;
-                double tang= diff2 / diffdate.TotalSeconds;
-                return tang;
+                return diff2 / diffdate.TotalSeconds;
             }
             return 0;
         }
@@ -361,9 +356,8 @@ namespace communicator
                                     }
 
 
-                                    double f = CalcTangent(device.tempList);
-                                    ftangent = f;
-                                    device.termostat.SetTangent(f);
+                                    ftangent = CalcTangent(device.tempList);
+                                    device.termostat.SetTangent(ftangent);
                                     device.termostat.ControlTemperature(null);
                                     bool newvalue = device.termostat.HeaterIsOn();
 
@@ -504,7 +498,6 @@ namespace communicator
 
             Graphics g = e.Graphics;
             Pen[] lineDataPen = new Pen[1];
-            Pen[] lineDestPen = new Pen[1];
             Pen gridPen = new Pen(Color.LightGreen, 1);
             gridPen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
             Brush scaleBrush = System.Drawing.Brushes.Red;
@@ -514,11 +507,8 @@ namespace communicator
 
             Font scaleFont = new Font(FontFamily.GenericSansSerif, 8);
             Font bigFont = new Font(FontFamily.GenericSansSerif, 22, FontStyle.Bold);
-            Font bigFont2 = new Font(FontFamily.GenericSansSerif, 12, FontStyle.Bold);
 
             lineDataPen[0] = new Pen(Color.Blue, linewidth);
-            lineDestPen[0] = new Pen(Color.Red, linewidth);
-            lineDestPen[0].DashStyle = System.Drawing.Drawing2D.DashStyle.DashDotDot;
             gBrush[0] = System.Drawing.Brushes.Red;
 
             g.FillRectangle(imageRectBrush, zerox-20, 50, 700, 700);
@@ -530,13 +520,11 @@ namespace communicator
             // degrees apart.
             for (int tempdegree = 20; tempdegree <= 120; tempdegree += gnumset)
             {
-                double curd = tempdegree;
-
                 int x1 = zerox - 20;
-                int y1 = (int)(zeroy - curd * deltay);
+                int y1 = zeroy - tempdegree * deltay;
 
                 int x2 = zerox + 700;
-                int y2 = (int)(zeroy - curd * deltay);
+                int y2 = zeroy - tempdegree * deltay;
 
                 g.DrawLine(gridPen, x1, y1, x2, y2);
                 g.DrawString(tempdegree.ToString(), scaleFont, scaleBrush, x1, y1);
@@ -622,8 +610,8 @@ namespace communicator
             g.FillRectangle(imageRectBrush, zerox + 50 +240 - 5, (zeroy - 120 * deltay) - 5, 100, 40);
             g.DrawString(curTangent.ToString("F1"), bigFont, gBrush[0], zerox + 50 + 240, (zeroy - 120 * deltay) - 3);
 
-            gridPen.Dispose(); lineDataPen[0].Dispose(); lineDestPen[0].Dispose();
-            scaleFont.Dispose(); bigFont.Dispose(); bigFont2.Dispose();
+            gridPen.Dispose(); lineDataPen[0].Dispose();
+            scaleFont.Dispose(); bigFont.Dispose();
 
         }
     }
