@@ -32,11 +32,11 @@ namespace communicator
             // Matches "add" elements at any depth in the document.
             XmlNodeList xnlNode = xml.GetElementsByTagName("add");
 
-            foreach(XmlElement tmp in xnlNode)
+            foreach(XmlElement element in xnlNode)
             {
                 Dictionary<string, string> attr = new Dictionary<string, string>();
 
-                foreach(XmlAttribute a in tmp.Attributes)
+                foreach(XmlAttribute a in element.Attributes)
                 {
                     if (a.Name == "key")
                         continue;
@@ -45,7 +45,7 @@ namespace communicator
                 }
 
                 // Fails if an element has no "key" attribute or repeats a key already loaded.
-                settings.Add(tmp.Attributes["key"].Value, attr);
+                settings.Add(element.Attributes["key"].Value, attr);
             }
         }
 

@@ -90,8 +90,7 @@ namespace OtrLib.Common
                 // A null par array leaves format untouched, so braces in it are not treated as
                 // placeholders. Exception() passes an empty array instead, so a message containing
                 // braces makes Format throw and the catch below writes the raw text.
-                string tmp = par == null ? format : string.Format(format, par);
-                result = tmp;
+                result = par == null ? format : string.Format(format, par);
             }
             catch // - если не получается - выводим строку целиком
             {
