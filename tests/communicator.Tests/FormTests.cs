@@ -12,7 +12,7 @@ using Xunit;
 
 namespace communicator.Tests
 {
-    // Form1 wires its jobs to private handlers; these tests call them as the window's events would.
+    // Form1 wires its buttons and events to private handlers; these tests call them as the window's events would.
     public class FormTests
     {
         const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
